@@ -1,0 +1,9 @@
+namespace HcUtility.Core
+{
+    /// <summary>
+    /// Marks a model object. ModelObjectBase implements it; no member is called through it.
+    /// </summary>
+    public interface IModelObject
+    {
+    }
+}
