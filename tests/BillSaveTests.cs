@@ -22,8 +22,9 @@ namespace HcUtility.Tests
             DBResult rtn = new ModelObjectDBBill().Save(bill);
             Assert.True(rtn.Success, rtn.Message);
             Assert.Equal(type + "00000001", bill.BillNo);
-            Assert.Equal(2, TestDb.Count("BillBody where BillNo='" + bill.BillNo + "'"));
-            Assert.Equal(1, TestDb.Count("SysProcCall where ProcName='sMsSysAfterSave' and BillNo='" + bill.BillNo + "' and YwType='" + type + "' and UserCode='u1'"));
+            Assert.Equal(2, TestDb.Count("BillBody where BillNo=@no", bill.BillNo));
+            Assert.Equal(type + "/u1", TestDb.Scalar("select concat(YwType, '/', UserCode) from SysProcCall where ProcName='sMsSysAfterSave' and BillNo=@no", bill.BillNo));
+            Assert.Equal(1, TestDb.Count("SysProcCall where ProcName='sMsSysAfterSave' and BillNo=@no", bill.BillNo));
         }
 
         [Fact]
@@ -32,18 +33,18 @@ namespace HcUtility.Tests
             string no = TestDb.NewBillNo();
             Bill bill = new Bill { BillNo = no, Remark = "new", DbOperationType = DbOperationType.DbotIns };
             Assert.True(new ModelObjectDBBill().Save(bill).Success);
-            decimal timeMark = Convert.ToDecimal(TestDb.Scalar("select TimeMark from BillHead where BillNo='" + no + "'"));
+            decimal timeMark = Convert.ToDecimal(TestDb.Scalar("select TimeMark from BillHead where BillNo=@no", no));
 
             Bill current = new Bill { BillNo = no, Remark = "current", TimeMark = timeMark, DbOperationType = DbOperationType.DbotUpd };
             DBResult rtn = new ModelObjectDBBill().Save(current);
             Assert.True(rtn.Success, rtn.Message);
-            Assert.Equal("current", TestDb.Scalar("select Remark from BillHead where BillNo='" + no + "'"));
+            Assert.Equal("current", TestDb.Scalar("select Remark from BillHead where BillNo=@no", no));
 
             Bill stale = new Bill { BillNo = no, Remark = "stale", TimeMark = timeMark, DbOperationType = DbOperationType.DbotUpd };
             rtn = new ModelObjectDBBill().Save(stale);
             Assert.False(rtn.Success);
             Assert.Equal("数据已被其他人修改!请刷新后重试!", rtn.Message);
-            Assert.Equal("current", TestDb.Scalar("select Remark from BillHead where BillNo='" + no + "'"));
+            Assert.Equal("current", TestDb.Scalar("select Remark from BillHead where BillNo=@no", no));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Data;
 using System.Data.Common;
 using HcUtility.Comm;
 using Microsoft.Practices.EnterpriseLibrary.Data;
@@ -21,13 +22,14 @@ namespace HcUtility.Tests
                 DbTransaction tran = conn.BeginTransaction();
                 Assert.True(bill.BeforeDeleteHandler(db, conn, tran).Success);
                 Assert.True(bill.AfterDeleteHandler(db, conn, tran).Success);
-                DbCommand cmd = db.GetSqlStringCommand("select count(*) from SysProcCall where BillNo='" + bill.BillNo + "'");
+                DbCommand cmd = db.GetSqlStringCommand("select count(*) from SysProcCall where BillNo=@no");
                 cmd.Connection = conn;
                 cmd.Transaction = tran;
+                db.AddInParameter(cmd, "no", DbType.String, bill.BillNo);
                 Assert.Equal(2L, cmd.ExecuteScalar());
                 tran.Rollback();
             }
-            Assert.Equal(0, TestDb.Count("SysProcCall where BillNo='" + bill.BillNo + "'"));
+            Assert.Equal(0, TestDb.Count("SysProcCall where BillNo=@no", bill.BillNo));
         }
 
         [Fact]

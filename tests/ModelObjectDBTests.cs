@@ -25,7 +25,7 @@ namespace HcUtility.Tests
             string no = TestDb.NewBillNo();
             DBResult rtn = new ModelObjectDB().Save(NewBill(no, Line(no, 1, DbOperationType.DbotIns), Line(no, 2, DbOperationType.DbotIns)));
             Assert.True(rtn.Success, rtn.Message);
-            Assert.Equal(2, TestDb.Count("BillBody where BillNo='" + no + "'"));
+            Assert.Equal(2, TestDb.Count("BillBody where BillNo=@no", no));
 
             Bill update = NewBill(no, Line(no, 1, DbOperationType.DbotUpd), Line(no, 2, DbOperationType.DbotDel));
             update.DbOperationType = DbOperationType.DbotUpd;
@@ -33,9 +33,9 @@ namespace HcUtility.Tests
             ((BillLine)update.BodyList[0][0]).Goods = "changed";
             rtn = new ModelObjectDB().Save(update);
             Assert.True(rtn.Success, rtn.Message);
-            Assert.Equal("changed", TestDb.Scalar("select Remark from BillHead where BillNo='" + no + "'"));
-            Assert.Equal("changed", TestDb.Scalar("select Goods from BillBody where BillNo='" + no + "' and LineNo=1"));
-            Assert.Equal(0, TestDb.Count("BillBody where BillNo='" + no + "' and LineNo=2"));
+            Assert.Equal("changed", TestDb.Scalar("select Remark from BillHead where BillNo=@no", no));
+            Assert.Equal("changed", TestDb.Scalar("select Goods from BillBody where BillNo=@no and LineNo=1", no));
+            Assert.Equal(0, TestDb.Count("BillBody where BillNo=@no and LineNo=2", no));
         }
 
         [Fact]
@@ -45,8 +45,8 @@ namespace HcUtility.Tests
             DBResult rtn = new ModelObjectDB().Save(NewBill(no, Line(no, 1, DbOperationType.DbotIns), Line(no, 1, DbOperationType.DbotIns)));
             Assert.False(rtn.Success);
             Assert.Contains("Duplicate entry", rtn.Message);
-            Assert.Equal(0, TestDb.Count("BillHead where BillNo='" + no + "'"));
-            Assert.Equal(0, TestDb.Count("BillBody where BillNo='" + no + "'"));
+            Assert.Equal(0, TestDb.Count("BillHead where BillNo=@no", no));
+            Assert.Equal(0, TestDb.Count("BillBody where BillNo=@no", no));
         }
 
         [Fact]
@@ -55,8 +55,8 @@ namespace HcUtility.Tests
             string no = TestDb.NewBillNo();
             DBResult rtn = new ModelObjectDB().Save(new List<ModelObjectBase> { NewBill(no) }, "HcDbOther");
             Assert.True(rtn.Success, rtn.Message);
-            Assert.Equal(1, TestDb.Count("BillHead where BillNo='" + no + "'", "HcDbOther"));
-            Assert.Equal(0, TestDb.Count("BillHead where BillNo='" + no + "'"));
+            Assert.Equal(1, TestDb.Count("BillHead where BillNo=@no", no, "HcDbOther"));
+            Assert.Equal(0, TestDb.Count("BillHead where BillNo=@no", no));
         }
 
         [Fact]
@@ -67,8 +67,8 @@ namespace HcUtility.Tests
 
             DBResult rtn = new ModelObjectDB().Delete(new Bill { BillNo = no }, "delete from BillBody where BillNo='" + no + "'");
             Assert.True(rtn.Success, rtn.Message);
-            Assert.Equal(0, TestDb.Count("BillHead where BillNo='" + no + "'"));
-            Assert.Equal(0, TestDb.Count("BillBody where BillNo='" + no + "'"));
+            Assert.Equal(0, TestDb.Count("BillHead where BillNo=@no", no));
+            Assert.Equal(0, TestDb.Count("BillBody where BillNo=@no", no));
         }
 
         [Fact]
@@ -80,7 +80,7 @@ namespace HcUtility.Tests
             DBResult rtn = new ModelObjectDB().Delete(new Bill { BillNo = no }, "delete from NoSuchTable");
             Assert.False(rtn.Success);
             Assert.Contains("NoSuchTable", rtn.Message);
-            Assert.Equal(1, TestDb.Count("BillHead where BillNo='" + no + "'"));
+            Assert.Equal(1, TestDb.Count("BillHead where BillNo=@no", no));
         }
 
         [Fact]
@@ -91,7 +91,7 @@ namespace HcUtility.Tests
 
             DBResult rtn = new ModelObjectDB().Delete(new Bill { BillNo = no }, "o'brien", true);
             Assert.True(rtn.Success, rtn.Message);
-            Assert.Equal(1, TestDb.Count("BillHead where BillNo='" + no + "' and ISDELETE=1 and DELETETIME is not null and DELETEUSER='o''brien'"));
+            Assert.Equal("o'brien", TestDb.Scalar("select DELETEUSER from BillHead where BillNo=@no and ISDELETE=1 and DELETETIME is not null", no));
         }
     }
 }

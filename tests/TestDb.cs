@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 
@@ -12,7 +13,8 @@ namespace HcUtility.Tests
             return "T" + Guid.NewGuid().ToString("N").Substring(0, 12);
         }
 
-        public static object Scalar(string sql, string name = "HcDb")
+        /// <summary>Runs a query whose @no parameter is the given bill number.</summary>
+        public static object Scalar(string sql, string billNo, string name = "HcDb")
         {
             Database db = DatabaseFactory.CreateDatabase(name);
             using (DbConnection conn = db.CreateConnection())
@@ -20,13 +22,14 @@ namespace HcUtility.Tests
             {
                 conn.Open();
                 cmd.Connection = conn;
+                db.AddInParameter(cmd, "no", DbType.String, billNo);
                 return cmd.ExecuteScalar();
             }
         }
 
-        public static long Count(string sql, string name = "HcDb")
+        public static long Count(string sql, string billNo, string name = "HcDb")
         {
-            return Convert.ToInt64(Scalar("select count(*) from " + sql, name));
+            return Convert.ToInt64(Scalar("select count(*) from " + sql, billNo, name));
         }
     }
 }
