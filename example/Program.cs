@@ -50,7 +50,7 @@ namespace HcUtility.Example
             Print("Save new bill", bills.Save(order));
             Console.WriteLine("  bill no {0}; {1}", order.BillNo, ReadBack(order.BillNo));
 
-            decimal timeMark = Convert.ToDecimal(Read("select TimeMark from BillHead where BillNo=@no", order.BillNo));
+            decimal timeMark = Convert.ToDecimal(Read("select TimeMark from BillHead where BillNo=@no", order.BillNo)[0]);
             OrderHead current = new OrderHead { BillNo = order.BillNo, Remark = "updated", TimeMark = timeMark, DbOperationType = DbOperationType.DbotUpd };
             Print("Update with the current TimeMark", bills.Save(current));
             Console.WriteLine("  " + ReadBack(order.BillNo));
@@ -60,9 +60,7 @@ namespace HcUtility.Example
             Console.WriteLine("  " + ReadBack(order.BillNo));
 
             Print("Soft delete", bills.Delete(new OrderHead { BillNo = order.BillNo }, "O'Neil", true));
-            Console.WriteLine("  ISDELETE={0}, DELETEUSER={1}",
-                Read("select ISDELETE from BillHead where BillNo=@no", order.BillNo),
-                Read("select DELETEUSER from BillHead where BillNo=@no", order.BillNo));
+            Console.WriteLine("  " + ReadBack(order.BillNo));
 
             OrderHead second = NewOrder("to delete", "plums");
             Print("Save second bill", bills.Save(second));
@@ -89,14 +87,13 @@ namespace HcUtility.Example
 
         private static string ReadBack(string billNo)
         {
-            return string.Format("in the database: heads={0}, Remark={1}, TimeMark={2}, body rows={3}",
-                Read("select count(*) from BillHead where BillNo=@no", billNo),
-                Read("select Remark from BillHead where BillNo=@no", billNo),
-                Read("select TimeMark from BillHead where BillNo=@no", billNo),
-                Read("select count(*) from BillBody where BillNo=@no", billNo));
+            return string.Format("in the database: heads={0}, Remark={1}, TimeMark={2}, ISDELETE={3}, DELETEUSER={4}, body rows={5}",
+                Read("select (select count(*) from BillHead where BillNo=@no), Remark, TimeMark, ISDELETE, DELETEUSER,"
+                    + " (select count(*) from BillBody where BillNo=@no) from (select 1) one left join BillHead on BillNo=@no", billNo));
         }
 
-        private static object Read(string sql, string billNo)
+        /// <summary>Reads the first row of a query whose @no parameter is the given bill number.</summary>
+        private static object[] Read(string sql, string billNo)
         {
             Database db = DatabaseFactory.CreateDatabase();
             using (DbConnection conn = db.CreateConnection())
@@ -105,7 +102,13 @@ namespace HcUtility.Example
                 conn.Open();
                 cmd.Connection = conn;
                 db.AddInParameter(cmd, "no", DbType.String, billNo);
-                return cmd.ExecuteScalar();
+                using (DbDataReader reader = cmd.ExecuteReader())
+                {
+                    reader.Read();
+                    object[] row = new object[reader.FieldCount];
+                    reader.GetValues(row);
+                    return row;
+                }
             }
         }
     }
