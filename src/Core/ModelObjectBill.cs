@@ -472,10 +472,8 @@ namespace HcUtility.Core
             {
                 String[] strAsTypes = { "0", "I", "E", "D" };
 
-                // Contains on single-character strings makes this an exact match for one-character
-                // input, but an empty string is contained in every entry and passes, and a null
-                // value throws from Contains.
-                int iCount = strAsTypes.Where(s => s.Contains(value)).Count();
+                // Only an exact match passes; an empty string or null is refused.
+                int iCount = strAsTypes.Where(s => s == value).Count();
 
                 if (iCount == 0)
                 {
