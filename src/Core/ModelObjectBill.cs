@@ -295,9 +295,10 @@ namespace HcUtility.Core
                 return rc;
             }
 
+            DbCommand dbc = null;
             try
             {
-                DbCommand dbc = db.GetStoredProcCommand(prcName);
+                dbc = db.GetStoredProcCommand(prcName);
                 dbc.Connection = (DbConnection)idbConn;
                 dbc.Transaction = (DbTransaction)idbTran;
 
@@ -355,6 +356,11 @@ namespace HcUtility.Core
                 {
                     rc.Message = ex.ToString();
                 }
+            }
+            finally
+            {
+                if (dbc != null)
+                    dbc.Dispose();
             }
 
             return rc;
