@@ -49,7 +49,10 @@ namespace HcUtility.Core
                             // The check runs after the value has been set on the object. On
                             // failure the whole save rolls back anyway.
                             if (ps_BillNo == "" || ps_BillNo == "*")
-                                throw new ModelDbException("取得单据号出现错误!");
+                            {
+                                rtn.Message = "取得单据号出现错误!";
+                                throw new ModelDbException(rtn.Message);
+                            }
                         }
                     }
                     //修改body的单据号
