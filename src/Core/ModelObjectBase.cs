@@ -84,7 +84,7 @@ namespace HcUtility.Core
                         // MDBType is read as bit flags: bit 1 puts the property in INSERT, bit 2
                         // in UPDATE and bit 4 in the delete WHERE clause, so a value of 3 lands in
                         // both insert and update.
-                        if (1 == (1 & (int)MyAttr.MDBType))
+                        if (ModelDBOprationType.Insert == (ModelDBOprationType.Insert & MyAttr.MDBType))
                         {
                             // The comma goes in before every column but the first, so sbColumn and
                             // sbValue stay aligned one to one.
@@ -146,7 +146,7 @@ namespace HcUtility.Core
                     if (attr is ModelDBAttribute)
                     {
                         ModelDBAttribute MyAttr = (ModelDBAttribute)attr;//转型为特性属性对象
-                        if (2 == (2 & (int)MyAttr.MDBType))
+                        if (ModelDBOprationType.Edit == (ModelDBOprationType.Edit & MyAttr.MDBType))
                         {
                             //单据增删改标志以1开头的，为更新语句操作，推算所需要的列名及变量名
                             strColumn = MyAttr.UpdFieldName == string.Empty ? p.Name : MyAttr.UpdFieldName;
@@ -211,7 +211,7 @@ namespace HcUtility.Core
                     if (attr is ModelDBAttribute)
                     {
                         ModelDBAttribute MyAttr = (ModelDBAttribute)attr;//转型为特性属性对象
-                        if (4 == (4 & (int)MyAttr.MDBType))
+                        if (ModelDBOprationType.Delete == (ModelDBOprationType.Delete & MyAttr.MDBType))
                         {
                             //为删除语句操作，推算所需要的列名及变量名
                             strColumn = MyAttr.DelFieldName == string.Empty ? p.Name : MyAttr.DelFieldName;
@@ -271,7 +271,7 @@ namespace HcUtility.Core
                     if (attr is ModelDBAttribute)
                     {
                         ModelDBAttribute MyAttr = (ModelDBAttribute)attr;//转型为特性属性对象
-                        if (4 == (4 & (int)MyAttr.MDBType))
+                        if (ModelDBOprationType.Delete == (ModelDBOprationType.Delete & MyAttr.MDBType))
                         {
                             //为删除语句操作，推算所需要的列名及变量名
                             strColumn = MyAttr.DelFieldName == string.Empty ? p.Name : MyAttr.DelFieldName;

@@ -135,7 +135,7 @@ namespace HcUtility.Core
                             // The key columns are taken from the update flag (bit 2), not the
                             // delete flag, so a delete check matches on the same keys GenUpdateSql
                             // uses.
-                            if (2 == (2 & (int)MyAttr.MDBType))
+                            if (ModelDBOprationType.Edit == (ModelDBOprationType.Edit & MyAttr.MDBType))
                             {
                                 //单据增删改标志以1开头的，为更新语句操作，推算所需要的列名及变量名
                                 strColumn = MyAttr.UpdFieldName == string.Empty ? p.Name : MyAttr.UpdFieldName;
@@ -179,7 +179,7 @@ namespace HcUtility.Core
                         {
                             MyAttr = (ModelDBAttribute)attr;//转型为特性属性对象
 
-                            if (2 == (2 & (int)MyAttr.MDBType))
+                            if (ModelDBOprationType.Edit == (ModelDBOprationType.Edit & MyAttr.MDBType))
                             {
                                 //单据增删改标志以1开头的，为更新语句操作，推算所需要的列名及变量名
                                 strColumn = MyAttr.UpdFieldName == string.Empty ? p.Name : MyAttr.UpdFieldName;

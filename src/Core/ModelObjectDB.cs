@@ -493,7 +493,7 @@ namespace HcUtility.Core
                             // Flag test: for MDBType InsertDelete (5), 5 & Insert (1) equals 1, so
                             // the property is bound on insert. 5 & Edit (2) equals 0, so it is
                             // skipped on update.
-                            if ((int)ModelDBOprationType.Insert == ((int)(mattr.MDBType) & (int)ModelDBOprationType.Insert))
+                            if (ModelDBOprationType.Insert == (mattr.MDBType & ModelDBOprationType.Insert))
                             {
                                 paraName = mattr.InsParamName == string.Empty ? pd.Name : mattr.InsParamName;
                                 dbtype = TypeConvertUtil.ConverTypeToDbType(pd.PropertyType);
@@ -502,7 +502,7 @@ namespace HcUtility.Core
                         }
                         else if (data.DbOperationType == DbOperationType.DbotUpd)
                         {
-                            if ((int)ModelDBOprationType.Edit == ((int)(mattr.MDBType) & (int)ModelDBOprationType.Edit))
+                            if (ModelDBOprationType.Edit == (mattr.MDBType & ModelDBOprationType.Edit))
                             {
                                 paraName = mattr.UpdParamName == string.Empty ? pd.Name : mattr.UpdParamName;
                                 dbtype = TypeConvertUtil.ConverTypeToDbType(pd.PropertyType);
@@ -511,7 +511,7 @@ namespace HcUtility.Core
                         }
                         else
                         {
-                            if ((int)ModelDBOprationType.Delete == ((int)(mattr.MDBType) & (int)ModelDBOprationType.Delete))
+                            if (ModelDBOprationType.Delete == (mattr.MDBType & ModelDBOprationType.Delete))
                             {
                                 paraName = mattr.DelParamName == string.Empty ? pd.Name : mattr.DelParamName;
                                 dbtype = TypeConvertUtil.ConverTypeToDbType(pd.PropertyType);
