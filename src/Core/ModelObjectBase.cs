@@ -69,7 +69,6 @@ namespace HcUtility.Core
 
             string strColumn=string.Empty;
             string strValue= string.Empty;
-            string strParam = string.Empty;
 
             PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(this);
 
@@ -134,7 +133,6 @@ namespace HcUtility.Core
             StringBuilder sbSql = new StringBuilder();
 
             string strColumn = string.Empty;
-            string strWhere = string.Empty;
             string strParam = string.Empty;
 
             PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(this);
@@ -194,12 +192,10 @@ namespace HcUtility.Core
         public virtual string GenDeleteSql()
         {
 
-            StringBuilder sbColumn = new StringBuilder();
             StringBuilder sbWhere = new StringBuilder();
             StringBuilder sbSql = new StringBuilder();
 
             string strColumn = string.Empty;
-            string strWhere = string.Empty;
             string strParam = string.Empty;
 
             PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(this);
@@ -254,12 +250,10 @@ namespace HcUtility.Core
         public virtual string GenDeleteSql(string USERID)
         {
 
-            StringBuilder sbColumn = new StringBuilder();
             StringBuilder sbWhere = new StringBuilder();
             StringBuilder sbSql = new StringBuilder();
 
             string strColumn = string.Empty;
-            string strWhere = string.Empty;
             string strParam = string.Empty;
 
             PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(this);

@@ -182,16 +182,12 @@ namespace HcUtility.Core
                             if (ModelDBOprationType.Edit == (ModelDBOprationType.Edit & MyAttr.MDBType))
                             {
                                 //单据增删改标志以1开头的，为更新语句操作，推算所需要的列名及变量名
-                                strColumn = MyAttr.UpdFieldName == string.Empty ? p.Name : MyAttr.UpdFieldName;
                                 strParam = MyAttr.UpdParamName == string.Empty ? p.Name : MyAttr.UpdParamName;
 
                                 //主键存在则为Where条件
                                 if (MyAttr.IsPrimary)
                                 {
-                                    strParam = MyAttr.UpdParamName == string.Empty ? p.Name : MyAttr.UpdParamName;
-
                                     DbType dbType = TypeConvertUtil.ConverTypeToDbType(p.PropertyType);
-                                    object dbValue = p.GetValue(this);
 
                                     db.AddInParameter(cmd, "@" + strParam, dbType, p.GetValue(this));
                                 }
@@ -337,7 +333,7 @@ namespace HcUtility.Core
 
                 dbc.ExecuteNonQuery();
 
-                rc.Success = Convert.ToInt32(db.GetParameterValue(dbc, "pi_Result")) == 1 ? true : false;
+                rc.Success = Convert.ToInt32(db.GetParameterValue(dbc, "pi_Result")) == 1;
                 rc.Message = Convert.ToString(db.GetParameterValue(dbc, "ps_Message"));
 
                 if (!rc.Success)
