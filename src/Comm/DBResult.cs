@@ -37,11 +37,11 @@ namespace HcUtility.Comm
                 message = value;
             }
         }
-        private object o;
+        private object data;
         public object Data
         {
-            get { return o; }
-            set { o = value; }
+            get { return data; }
+            set { data = value; }
         }
         private bool success = false;
         private string message = string.Empty;

@@ -49,10 +49,10 @@ namespace HcUtility.Core
         private string _updParamName = string.Empty;
         public string UpdFieldName
         {
-            get { return _upFielddName; }
-            set { _upFielddName = value; }
+            get { return _updFieldName; }
+            set { _updFieldName = value; }
         }
-        private string _upFielddName = string.Empty;
+        private string _updFieldName = string.Empty;
         /// <summary>
         /// 修改时所用的变量名
         /// </summary>
